@@ -10,7 +10,7 @@ namespace jaltelio
     {
         public static string ExeFilePath = Path.GetDirectoryName(Application.ExecutablePath) + "\\";
         //=== KONFIGURĀCIJAS VĀRDU DEFINĪCIJAS ====
-        public static string FileName = ExeFilePath + "\\Config.xml";
+        public static string FileName = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Config.xml");
         
         public static string GetStringValue(string Element, string DefaultValue = "")
         {

@@ -64,7 +64,7 @@ namespace jaltelio
 
         public static string GetPgConnString()
         {
-            return string.Empty;
+            return XML.GetStringValue("pg_conn_string");
         }
 
     }

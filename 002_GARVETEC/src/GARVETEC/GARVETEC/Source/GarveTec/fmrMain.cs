@@ -43,7 +43,7 @@ namespace AutoUpdateClient
                 App = Environment.GetCommandLineArgs()[1];
                 Ver = Environment.GetCommandLineArgs()[2];
                 HostID = Environment.GetCommandLineArgs()[3];
-                ParentApp = Environment.CurrentDirectory + "\\" + Environment.GetCommandLineArgs()[4];
+                ParentApp = Path.Combine(Environment.CurrentDirectory, Environment.GetCommandLineArgs()[4]);
                 garvetec = new GARVETEC(App, Ver, HostID);
             }
 
@@ -179,8 +179,8 @@ namespace AutoUpdateClient
             update_step = update_step / garvetec.Updates.Rows.Count;
             foreach (DataRow dr in garvetec.Updates.Rows)
             {
-                string install_file = Environment.CurrentDirectory + "\\" + dr["upd_hash"].ToString() + "\\" + dr["cmd"].ToString();
-                string WorkingDir = Environment.CurrentDirectory + "\\" + dr["upd_hash"].ToString() + "\\";
+                string install_file = Path.Combine(Environment.CurrentDirectory, dr["upd_hash"].ToString(), dr["cmd"].ToString());
+                string WorkingDir = Path.Combine(Environment.CurrentDirectory, dr["upd_hash"].ToString());
                 if (File.Exists(install_file))
                 {
                     System.Diagnostics.Process pr = new System.Diagnostics.Process();
