@@ -1,0 +1,9 @@
+namespace DgnValidatorAgent.Controllers
+{
+	public interface IControllerDocumentQueue
+	{
+		void PutDocumentInQueue(string documentPath);
+
+		void DocumentHasBeenChecked(string hashJobId);
+	}
+}
