@@ -38,9 +38,9 @@ namespace Tests
             temp.Dispose();
         }
 
-        public void DocumentUploaded(UploadResponse uploadResponse) { received.Add(uploadResponse); }
-        public void DocumentStatusReceived(GetStatusResponse getStatusResponse) { received.Add(getStatusResponse); }
-        public void DocumentDoesNotExistOnServer(string hashJobId) { received.Add(hashJobId); }
+        void IViewDgnWebClient.DocumentUploaded(UploadResponse uploadResponse) { received.Add(uploadResponse); }
+        void IViewDgnWebClient.DocumentStatusReceived(GetStatusResponse getStatusResponse) { received.Add(getStatusResponse); }
+        void IViewDgnWebClient.DocumentDoesNotExistOnServer(string hashJobId) { received.Add(hashJobId); }
 
         private string Document(string name, string content)
         {
