@@ -47,6 +47,11 @@ namespace DgnValidatorAgent.Controllers
 				serverResponse = ex.Response == null ? ex.Message : new StreamReader(ex.Response.GetResponseStream(), Encoding.UTF8).ReadToEnd();
 				return false;
 			}
+			catch (IOException ex)
+			{
+				serverResponse = ex.Message;
+				return false;
+			}
 
 			UploadResponse uploadResponse = JsonConvert.DeserializeObject<UploadResponse>(serverResponse);
 			views.ForEach(x => x.DocumentUploaded(uploadResponse));
