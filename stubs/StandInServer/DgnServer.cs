@@ -27,6 +27,9 @@ namespace StandInServer
             public uint ErrorsLeft;
             public byte[] FixedDocument;
             public string HashFixedDocument;
+
+            // Trešajā statusa pieprasījumā darbs ir pārbaudīts
+            public bool IsChecked { get { return StatusRequests >= 3; } }
         }
 
         private readonly List<Job> jobs = new List<Job>();
@@ -74,22 +77,21 @@ namespace StandInServer
             job.StatusRequests++;
             if (job.StatusRequests >= 2 && job.StartedAt == null)
                 job.StartedAt = DateTime.Now;
-            bool isChecked = job.StatusRequests >= 3;
 
             return Response.Json(new
             {
                 job.HashJobId,
-                Status = isChecked ? (bool?)true : null,
+                Status = job.IsChecked ? (bool?)true : null,
                 job.StartedAt,
-                Errors = isChecked ? job.Errors : 0,
-                ErrorsLeft = isChecked ? job.ErrorsLeft : 0,
-                HashFixedDocument = isChecked ? job.HashFixedDocument : null
+                Errors = job.IsChecked ? job.Errors : 0,
+                ErrorsLeft = job.IsChecked ? job.ErrorsLeft : 0,
+                HashFixedDocument = job.IsChecked ? job.HashFixedDocument : null
             });
         }
 
         private Response Download(string hashFixedDocument)
         {
-            Job job = jobs.FirstOrDefault(x => x.HashFixedDocument == hashFixedDocument && x.StatusRequests >= 3);
+            Job job = jobs.FirstOrDefault(x => x.HashFixedDocument == hashFixedDocument && x.IsChecked);
             if (job == null)
                 return Response.Text(404, "Dokuments nav atrasts!");
             return new Response { ContentType = "application/octet-stream", Body = job.FixedDocument };
