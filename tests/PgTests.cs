@@ -97,6 +97,8 @@ namespace Tests
 
             Assert.True(conn.ready);
             Assert.Equal(ConnectionState.Open, conn.pg_conn.State);
+            using (var cmd = new Npgsql.NpgsqlCommand("SELECT vards FROM testi_darbinieki WHERE id = 1", conn.pg_conn))
+                Assert.Equal("Jānis", cmd.ExecuteScalar());
             conn.Close();
             Assert.False(conn.ready);
         }

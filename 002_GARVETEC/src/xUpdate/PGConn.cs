@@ -73,7 +73,7 @@ namespace jaltelio
                         _ready = true;
 
                         // Lai datus varētu nolasīt pareizā kodējumā. Savādāk grūti parādīt latvisko šifrējumu.
-                        NpgsqlCommand Cmd = new NpgsqlCommand("SET NAMES 'LATIN7'", _pg_conn);// kodejums LATIN 7
+                        NpgsqlCommand Cmd = new NpgsqlCommand("SET NAMES 'UTF-8'", _pg_conn);// kodejums LATIN 7
                         Cmd.CommandType = CommandType.Text;
                         Cmd.ExecuteNonQuery();
 

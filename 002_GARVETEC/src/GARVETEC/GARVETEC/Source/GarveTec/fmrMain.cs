@@ -108,6 +108,7 @@ namespace AutoUpdateClient
                     Coloring.Add(new TextColor(richTextBox1.Text.Length, describtion, Color.Black, new Font(richTextBox1.Font.FontFamily, label_font_size, FontStyle.Regular)));
                     richTextBox1.Text += describtion;
                 }
+                Coloring.Reverse();
                 foreach (TextColor tc in Coloring)
                 {
                     richTextBox1.Select(tc.Start, tc.Length);
