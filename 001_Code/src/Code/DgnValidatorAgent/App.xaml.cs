@@ -175,6 +175,7 @@ namespace DgnValidatorAgent
 
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
             registryKey.SetValue(executingAssembly.GetName().Name, executingAssembly.Location);
+            registryKey.Close();
         }
     }
 }

@@ -45,7 +45,7 @@ namespace DgnValidatorAgent
         public DataTable GetUpdates()
         {
             // Ielādējam no servera updeitojamo datņu sarakstu
-            HTTPParser hp = new HTTPParser(url_updates_list + "app=" + app + "&ver=" + ver + "&hostid=" + host_id + "&hostname=" + host_name + "&username=" + user_name);
+            HTTPParser hp = new HTTPParser(url_updates_list + "app=" + Uri.EscapeDataString(app) + "&ver=" + Uri.EscapeDataString(ver) + "&hostid=" + Uri.EscapeDataString(host_id) + "&hostname=" + Uri.EscapeDataString(host_name) + "&username=" + Uri.EscapeDataString(user_name));
             hp.Parse();
             // Saformatējam saņemto saturu kā datu tabulu
             Updates = StrArr2DataTable(hp.GetHtml.Split('\n'), "Updates");
@@ -82,9 +82,11 @@ namespace DgnValidatorAgent
         /// </summary>
         public bool BinWriter(byte[] buf, string path)
         {
-            BinaryWriter writer = new BinaryWriter(new FileStream(path, FileMode.Create, FileAccess.Write));
-            writer.Write(buf);
-            writer.Close();
+            using (BinaryWriter writer = new BinaryWriter(new FileStream(path, FileMode.Create, FileAccess.Write)))
+            {
+                writer.Write(buf);
+                writer.Close();
+            }
 
             return true;
         }
@@ -131,7 +133,7 @@ namespace DgnValidatorAgent
         public DataTable GetUpdateHistory()
         {
             // Ielādējam no servera updeitojamo datņu sarakstu
-            HTTPParser hp = new HTTPParser(url_updates_list + "app_history=" + app + "&ver=" + ver + "&hostid=" + host_id + "&hostname=" + host_name + "&username=" + user_name);
+            HTTPParser hp = new HTTPParser(url_updates_list + "app_history=" + Uri.EscapeDataString(app) + "&ver=" + Uri.EscapeDataString(ver) + "&hostid=" + Uri.EscapeDataString(host_id) + "&hostname=" + Uri.EscapeDataString(host_name) + "&username=" + Uri.EscapeDataString(user_name));
             hp.Parse();
             // Saformatējam saņemto saturu kā datu tabulu
             Updates = StrArr2DataTable(hp.GetHtml.Split('\n'), "Updates");

@@ -24,15 +24,17 @@ namespace DgnValidatorAgent
             string data = string.Empty;
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(Url);
 
-            HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
-            Stream stream = resp.GetResponseStream();
-            StreamReader reader = new StreamReader(stream, Encoding.UTF8);
+            using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
+            {
+                Stream stream = resp.GetResponseStream();
+                StreamReader reader = new StreamReader(stream, Encoding.UTF8);
 
-            data = reader.ReadToEnd();
+                data = reader.ReadToEnd();
 
-            reader.Close();
-            resp.Close();
-            stream.Close();
+                reader.Close();
+                resp.Close();
+                stream.Close();
+            }
 
             Html = data;
         }
@@ -42,13 +44,21 @@ namespace DgnValidatorAgent
             byte[] _r;
 
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(Url);
-            HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
+            using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
+            {
+                BinaryReader by = new BinaryReader(resp.GetResponseStream());
 
-            BinaryReader by = new BinaryReader(resp.GetResponseStream());
+                if (resp.ContentLength < 0) // atbilde bez Content-Length (chunked): lasa līdz beigām
+                {
+                    MemoryStream ms = new MemoryStream();
+                    by.BaseStream.CopyTo(ms);
+                    _r = ms.ToArray();
+                }
+                else
+                    _r = by.ReadBytes((int)resp.ContentLength);
 
-            _r = by.ReadBytes((int)resp.ContentLength);
-
-            resp.Close();
+                resp.Close();
+            }
 
             return _r;
         }

@@ -45,6 +45,7 @@ namespace DgnValidatorAgent.Controllers
 			catch (WebException ex)
 			{
 				serverResponse = ex.Response == null ? ex.Message : new StreamReader(ex.Response.GetResponseStream(), Encoding.UTF8).ReadToEnd();
+				ex.Response?.Close();
 				return false;
 			}
 			catch (IOException ex)
@@ -70,6 +71,7 @@ namespace DgnValidatorAgent.Controllers
 			}
 			catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound)
 			{
+				ex.Response.Close();
 				views.ForEach(x => x.DocumentDoesNotExistOnServer(hashJobId));
 				return;
 			}

@@ -78,25 +78,25 @@ namespace DgnValidatorAgent.Controllers
 		/// </summary>
 		private void CheckDocumentStatus()
 		{
-			try
+			Document[] documents;
+			lock (documentQueue)
 			{
-				Document[] documents;
-				lock (documentQueue)
-				{
-					documents = documentQueue.ToArray();
-				}
+				documents = documentQueue.ToArray();
+			}
 
-				foreach (Document document in documents)
+			foreach (Document document in documents)
+			{
+				try
 				{
 					if (document.Status == true)
 						views.ForEach(x => x.DocumentStatusReceived(document));
 					else
 						controllerDgnWebClient.GetDocumentStatus(document.HashJobId);
 				}
-			}
-			catch (Exception)
-			{
-				// Serveris nav sasniedzams: statusu pieprasīs nākamajā reizē
+				catch (Exception)
+				{
+					// Serveris nav sasniedzams vai atbilde kļūdaina: šī dokumenta statusu pieprasīs nākamajā reizē
+				}
 			}
 			statusCheckTimer.Change(StatusCheckInterval, Timeout.Infinite);
 		}

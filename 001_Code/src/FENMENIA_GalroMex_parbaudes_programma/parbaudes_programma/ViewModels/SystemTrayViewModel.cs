@@ -222,50 +222,59 @@ namespace DgnValidatorAgent.ViewModels
 					StreamReader sr = new StreamReader(pipeServer);
 					StreamWriter sw = new StreamWriter(pipeServer);
 
-					pipeServer.WaitForConnection();
-					string nextInstanceArgument = sr.ReadLine();
+					try
+					{
+						pipeServer.WaitForConnection();
+						string nextInstanceArgument = sr.ReadLine();
 
-					if (String.IsNullOrEmpty(nextInstanceArgument))
-					{
-						sw.WriteLine(App.NpcCommunicationCodes.NoArgumentError);
-						sw.Flush();
-					}
-					else if (!Properties.Settings.Default.UserEmail.Contains("@") && Enum.GetName(typeof(App.JumpTaskArguments), App.JumpTaskArguments.JumpTaskOpenConfiguration) != nextInstanceArgument)
-					{
-						sw.WriteLine(App.NpcCommunicationCodes.InvalidEmailAddress);
-						sw.Flush();
-					}
-					else
-					{
-						Application.Current.Dispatcher.Invoke(() =>
+						if (String.IsNullOrEmpty(nextInstanceArgument))
 						{
-							if (Enum.GetName(typeof(App.JumpTaskArguments), App.JumpTaskArguments.JumpTaskUploadDocument) == nextInstanceArgument)
+							sw.WriteLine(App.NpcCommunicationCodes.NoArgumentError);
+							sw.Flush();
+						}
+						else if (!Properties.Settings.Default.UserEmail.Contains("@") && Enum.GetName(typeof(App.JumpTaskArguments), App.JumpTaskArguments.JumpTaskOpenConfiguration) != nextInstanceArgument)
+						{
+							sw.WriteLine(App.NpcCommunicationCodes.InvalidEmailAddress);
+							sw.Flush();
+						}
+						else
+						{
+							Application.Current.Dispatcher.Invoke(() =>
 							{
-								UploadDocumentCommand.Execute(null);
-							}
-							else if (Enum.GetName(typeof(App.JumpTaskArguments), App.JumpTaskArguments.JumpTaskOpenConfiguration) == nextInstanceArgument)
-							{
-								OpenConfigurationCommand.Execute(null);
-							}
-							else if (Enum.GetName(typeof(App.JumpTaskArguments), App.JumpTaskArguments.JumpTaskOpenDocumentQueue) == nextInstanceArgument)
-							{
-								OpenDocumentQueueCommand.Execute(null);
-							}
-							else if (Enum.GetName(typeof(App.JumpTaskArguments), App.JumpTaskArguments.JumpTaskExit) == nextInstanceArgument)
-							{
-								ExitApplicationCommand.Execute(null);
-							}
-							else
-							{
-								controllerDocumentQueue.PutDocumentInQueue(nextInstanceArgument);
-							}
-						});
+								if (Enum.GetName(typeof(App.JumpTaskArguments), App.JumpTaskArguments.JumpTaskUploadDocument) == nextInstanceArgument)
+								{
+									UploadDocumentCommand.Execute(null);
+								}
+								else if (Enum.GetName(typeof(App.JumpTaskArguments), App.JumpTaskArguments.JumpTaskOpenConfiguration) == nextInstanceArgument)
+								{
+									OpenConfigurationCommand.Execute(null);
+								}
+								else if (Enum.GetName(typeof(App.JumpTaskArguments), App.JumpTaskArguments.JumpTaskOpenDocumentQueue) == nextInstanceArgument)
+								{
+									OpenDocumentQueueCommand.Execute(null);
+								}
+								else if (Enum.GetName(typeof(App.JumpTaskArguments), App.JumpTaskArguments.JumpTaskExit) == nextInstanceArgument)
+								{
+									ExitApplicationCommand.Execute(null);
+								}
+								else
+								{
+									controllerDocumentQueue.PutDocumentInQueue(nextInstanceArgument);
+								}
+							});
 
-						sw.WriteLine(App.NpcCommunicationCodes.OK);
-						sw.Flush();
+							sw.WriteLine(App.NpcCommunicationCodes.OK);
+							sw.Flush();
+						}
 					}
-
-					pipeServer.Close();
+					catch (IOException)
+					{
+						// Otrā instance atvienojās pirms atbildes: gaida nākamo savienojumu
+					}
+					finally
+					{
+						pipeServer.Close();
+					}
 				}
 			});
 		}
@@ -353,7 +362,7 @@ namespace DgnValidatorAgent.ViewModels
 
 		private void OpenFiledialog()
 		{
-			Task.Factory.StartNew(() =>
+			Application.Current.Dispatcher.InvokeAsync(() =>
 			{
 				var dlg = new Microsoft.Win32.OpenFileDialog();
 
