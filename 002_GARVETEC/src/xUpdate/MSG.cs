@@ -8,7 +8,7 @@ namespace jaltelio
     public class MSG
     {
         public static string ExeFilePath = Path.GetDirectoryName(Application.ExecutablePath) + "\\";
-        private static string curr_date = System.DateTime.Today.ToShortDateString();
+        private static string curr_date = System.DateTime.Today.ToShortDateString().Replace('/', '.'); // '/' datumā būtu mapju atdalītājs
         public static string LogFileName = ExeFilePath + "AutoUpdate_" + curr_date + "log";
         
         public static bool Show = false;

@@ -125,16 +125,18 @@ namespace jaltelio
         /// </summary>
         /// <param name="SqlCMD"></param>
         /// <returns></returns>
-        public void ExecNonQuery(string SqlCMD)
+        public bool ExecNonQuery(string SqlCMD)
         {
             try
             {
                 _cmd = new NpgsqlCommand(SqlCMD, getConnection());
                 _cmd.ExecuteNonQuery();
+                return true;
             }
             catch (Exception ex)
             {
                 MSG.ShowMsg(ex.Message);
+                return false;
             }
         }
 

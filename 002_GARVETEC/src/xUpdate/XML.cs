@@ -42,7 +42,7 @@ namespace jaltelio
             string s = XML.GetXMLValue(XML.FileName, Element).Trim();
 
             if (s.Length > 0)
-                return (s.Equals("true") || s.Equals("1"));
+                return (s.Equals("true", StringComparison.OrdinalIgnoreCase) || s.Equals("1"));
             else
                 return DefaultValue;
         }

@@ -32,11 +32,11 @@ namespace jaltelio
             {
                 if (dgv.DataSource is DataTable)
                 {
-                    foreach (DataRow dr in ((DataTable)dgv.DataSource).Rows)
+                    foreach (DataRowView dr in ((DataTable)dgv.DataSource).DefaultView)
                     {
-                        if (Convert.ToInt32(dr["id"]) == ID)
+                        if (!(dr["id"] is DBNull) && Convert.ToInt32(dr["id"]) == ID)
                         {
-                            idx = ((DataTable)dgv.DataSource).Rows.IndexOf(dr);
+                            idx = ((CurrencyManager)dgv.BindingContext[dgv.DataSource]).List.IndexOf(dr);
                             break;
                         }
                     }
@@ -65,11 +65,11 @@ namespace jaltelio
             {
                 if (dgv.DataSource is DataTable)
                 {
-                    foreach (DataRow dr in ((DataTable)dgv.DataSource).Rows)
+                    foreach (DataRowView dr in ((DataTable)dgv.DataSource).DefaultView)
                     {
-                        if (Convert.ToInt32(dr[column]) == value)
+                        if (!(dr[column] is DBNull) && Convert.ToInt32(dr[column]) == value)
                         {
-                            idx = ((DataTable)dgv.DataSource).Rows.IndexOf(dr);
+                            idx = ((CurrencyManager)dgv.BindingContext[dgv.DataSource]).List.IndexOf(dr);
                             break;
                         }
                     }
@@ -501,7 +501,7 @@ namespace jaltelio
             DGV.EndEditRow(dgv);
             if (DataSourceHasChanges(dgv))
             {
-                DataTable dt = (dgv.DataSource as DataTable);
+                DataTable dt = (dgv.DataSource as DataTable) ?? ((DataSet)dgv.DataSource).Tables[0];
                 string dtCaption = dt.ExtendedProperties.Count > 0 ? dt.ExtendedProperties["DisplayName"].ToString() : dt.TableName;
 
                 if (MSG.Dialog("Datu apstiptināšana", "Tabulas '" + dtCaption + "' dati tika modificēti" +
@@ -518,8 +518,8 @@ namespace jaltelio
             if (dgv.Tag is List<ToolStripButton>)
             {
                 List<ToolStripButton> list = (List<ToolStripButton>)dgv.Tag;
-                list[0].Enabled = false;
-                list[1].Enabled = false;
+                list[0].Enabled = DataSourceHasChanges(dgv);
+                list[1].Enabled = DataSourceHasChanges(dgv);
             }
         }
         static void tb_reject_Click(object sender, EventArgs e)
@@ -552,8 +552,8 @@ namespace jaltelio
                     if (dgv.Tag is List<ToolStripButton>)
                     {
                         List<ToolStripButton> list = (List<ToolStripButton>)dgv.Tag;
-                        list[0].Enabled = false;
-                        list[1].Enabled = false;
+                        list[0].Enabled = DataSourceHasChanges(dgv); // ja saglabāt neizdevās, izmaiņas paliek
+                        list[1].Enabled = DataSourceHasChanges(dgv);
                     }
                 }
             }

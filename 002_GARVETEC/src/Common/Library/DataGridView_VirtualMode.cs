@@ -75,7 +75,7 @@ namespace jaltelio
             try
             {
                 System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
-                if (dataGridView1.Rows.Count > 0)
+                if (dataGridView1.Rows.Count > 0 && dataGridView1.DataSource == null) // piesaistītas tabulas rindas nevar notīrīt
                 {
                     dataGridView1.Rows.Clear();
                 }
@@ -103,6 +103,9 @@ namespace jaltelio
                 dataGridView1.VirtualMode = false;
                 dataGridView1.DataSource = dt;
                 DataLoaded = true;
+                dataGridView1.Scroll -= new ScrollEventHandler(dataGridView1_Scroll);
+                dataGridView1.CellValueNeeded -= new DataGridViewCellValueEventHandler(dataGridView1_CellValueNeeded);
+                dataGridView1.Enter -= new EventHandler(dataGridView1_Enter);
                 for (int idx = 0; idx < dataGridView1.Columns.Count; idx++)
                 {
                     if (ColumnNameHeadersText.ContainsKey(dataGridView1.Columns[idx].Name))

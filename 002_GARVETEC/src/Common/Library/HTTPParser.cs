@@ -44,13 +44,15 @@ namespace jaltelio
             {
                 string data = string.Empty;
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(Url);
-                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                Stream streamResponse = httpWebResponse.GetResponseStream();
-                StreamReader streamRead = new StreamReader(streamResponse, System.Text.Encoding.UTF8);
-                data = streamRead.ReadToEnd();
-                streamRead.Close();
-                httpWebResponse.Close();
-                streamResponse.Close();
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                {
+                    Stream streamResponse = httpWebResponse.GetResponseStream();
+                    StreamReader streamRead = new StreamReader(streamResponse, System.Text.Encoding.UTF8);
+                    data = streamRead.ReadToEnd();
+                    streamRead.Close();
+                    httpWebResponse.Close();
+                    streamResponse.Close();
+                }
                 Html = data;
             }
             catch (Exception ex) { MSG.Exception(ex); }
@@ -62,10 +64,19 @@ namespace jaltelio
             try
             {
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(Url);
-                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                BinaryReader reader = new BinaryReader(httpWebResponse.GetResponseStream());
-                ByteArray = reader.ReadBytes((int)httpWebResponse.ContentLength);
-                httpWebResponse.Close();
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                {
+                    BinaryReader reader = new BinaryReader(httpWebResponse.GetResponseStream());
+                    if (httpWebResponse.ContentLength < 0) // atbilde bez Content-Length (chunked): lasa līdz beigām
+                    {
+                        MemoryStream ms = new MemoryStream();
+                        reader.BaseStream.CopyTo(ms);
+                        ByteArray = ms.ToArray();
+                    }
+                    else
+                        ByteArray = reader.ReadBytes((int)httpWebResponse.ContentLength);
+                    httpWebResponse.Close();
+                }
             }
             catch (Exception ex) { MSG.Exception(ex); }
             return ByteArray;

@@ -28,7 +28,7 @@ namespace jaltelio
                 proxy_username = XML.GetStringValue("proxy_username", proxy_username);
                 proxy_passwd = XML.GetStringValue("proxy_passwd", proxy_passwd);
 
-                if (XML.GetXMLValue(XML.FileName, "use_proxy").Length == 0 || XML.GetXMLValue(XML.FileName, "use_proxy").Length == 0)
+                if (XML.GetXMLValue(XML.FileName, "use_proxy").Length == 0 || XML.GetXMLValue(XML.FileName, "use_proxy_defaults").Length == 0)
                 {
                     return false;
                 }
@@ -45,7 +45,8 @@ namespace jaltelio
             try
             {
 
-                System.IO.File.Copy(XML.FileName, XML.FileName + ".backup", true);
+                if (System.IO.File.Exists(XML.FileName))
+                    System.IO.File.Copy(XML.FileName, XML.FileName + ".backup", true);
 
                 XML.NewXMLValue(XML.FileName, "use_proxy", use_proxy ? "true" : "false");
                 XML.NewXMLValue(XML.FileName, "use_proxy_defaults", use_proxy_defaults ? "true" : "false");

@@ -22,7 +22,7 @@ namespace jaltelio
 		    base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
 		    CalendarEditingControl ctl =  this.DataGridView.EditingControl as CalendarEditingControl;
 		    
-		    if (this.Value.ToString().Length > 4) ctl.Value = (DateTime)this.Value;
+		    if (Convert.ToString(this.Value).Length > 4) ctl.Value = (DateTime)this.Value;
 		}
 
 		public override Type EditType

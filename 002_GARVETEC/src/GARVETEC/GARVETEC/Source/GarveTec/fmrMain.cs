@@ -71,6 +71,11 @@ namespace AutoUpdateClient
 
                 richTextBox1.Text = String.Empty;
                 garvetec.GetUpdates();
+                if (garvetec.Updates == null || garvetec.Updates.Rows.Count == 0)
+                {
+                    richTextBox1.Text = "Šai versijai atjauninājumi nav pieejami!";
+                    return;
+                }
                 int files_total = 0;
 
                 for (int i = 0; i < garvetec.Updates.Rows.Count; i++)
@@ -82,12 +87,6 @@ namespace AutoUpdateClient
                 update_step = update_step / files_total;
                 toolStripButton2.Enabled = garvetec.Updates.Rows.Count > 0;
                 toolStripButton3.Enabled = false;
-
-                if (garvetec.Updates == null)
-                {
-                    richTextBox1.Text = "Šai versijai atjauninājumi nav pieejami!";
-                    return;
-                }
 
                 string ver;
                 string added_size_str;
@@ -175,6 +174,7 @@ namespace AutoUpdateClient
             toolStripProgressBar1.Maximum = Convert.ToInt32(update_step);
             toolStripProgressBar1.Minimum = 0;
             toolStripProgressBar1.Visible = true;
+            install_ok = true;
             if (garvetec.Updates == null)
                 garvetec.GetUpdates();
             update_step = update_step / garvetec.Updates.Rows.Count;

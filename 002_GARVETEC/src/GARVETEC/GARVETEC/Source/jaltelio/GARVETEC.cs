@@ -40,7 +40,7 @@ namespace jaltelio
         }
         public DataTable GetUpdates()
         {
-            string url = url_updates_list + "app=" + app + "&ver=" + ver + "&hostid=" + host_id + "&hostname=" + host_name + "&username=" + user_name;
+            string url = url_updates_list + "app=" + Uri.EscapeDataString(app) + "&ver=" + Uri.EscapeDataString(ver) + "&hostid=" + Uri.EscapeDataString(host_id) + "&hostname=" + Uri.EscapeDataString(host_name) + "&username=" + Uri.EscapeDataString(user_name);
             
             HTTPParser HP = new HTTPParser(url);
             HP.Parse();
@@ -65,7 +65,7 @@ namespace jaltelio
             HTTPParser HP = new HTTPParser(url);
             HP.Parse();
             byte[] BufBinaryData = HP.getBinary();
-            if (BufBinaryData.Length != 0) {
+            if (BufBinaryData != null && BufBinaryData.Length != 0) {
                 return BinWriter(BufBinaryData, path);
             }
             else
@@ -74,9 +74,11 @@ namespace jaltelio
         public bool BinWriter(byte[] b, string path)
         {
             FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write);
-            System.IO.BinaryWriter w = new System.IO.BinaryWriter(fs);
-            w.Write(b);
-            w.Close();
+            using (System.IO.BinaryWriter w = new System.IO.BinaryWriter(fs))
+            {
+                w.Write(b);
+                w.Close();
+            }
             return true;
         }
         private DataTable StrArr2DataTable(string[] table, string TableName)
