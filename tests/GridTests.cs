@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -22,6 +23,11 @@ namespace Tests
             public void ScrollDown()
             {
                 OnScroll(new ScrollEventArgs(ScrollEventType.SmallIncrement, 0, 1, ScrollOrientation.VerticalScroll));
+            }
+
+            public void LeaveGrid()
+            {
+                OnLeave(EventArgs.Empty);
             }
         }
 
@@ -62,6 +68,13 @@ namespace Tests
             Assert.Equal(2, DGV.GetCurrRowNum(dgv));
             Assert.True(DGV.GoToRow(dgv, "id", 50));
             Assert.Equal(4, DGV.GetCurrRowNum(dgv));
+
+            // lietotājs sakārtojis tabulu pēc kolonnas: pozīcija ir sakārtotajā skatā
+            dgv.Sort(dgv.Columns["id"], ListSortDirection.Descending);
+            Assert.True(DGV.GoToID(dgv, 20));
+            Assert.Equal(20, ((DataRowView)dgv.BindingContext[dgv.DataSource].Current)["id"]);
+            Assert.True(DGV.GoToRow(dgv, "id", 50));
+            Assert.Equal(50, ((DataRowView)dgv.BindingContext[dgv.DataSource].Current)["id"]);
             dgv.DataSource = null;
             Assert.Equal(0, DGV.GetCurrRowNum(dgv));
         }
@@ -94,6 +107,33 @@ namespace Tests
             Assert.IsType<CalendarCell>(dgv.Rows[0].Cells[2]);
             Assert.Equal(new DateTime(1980, 1, 2), dgv.Rows[0].Cells[2].Value);
             Assert.Equal("1980.01.02", dgv.Rows[0].Cells[2].FormattedValue);
+
+            // nepiesaistīta datuma šūna bez vērtības
+            dgv.DataSource = null;
+            dgv.Columns.Clear();
+            dgv.Columns.Add(new CalendarColumn());
+            dgv.Rows.Add();
+            dgv.CurrentCell = dgv.Rows[0].Cells[0];
+            Assert.True(dgv.BeginEdit(false));
+        }
+
+        [Fact]
+        public void LeavingAModifiedGridBoundToADataSetAsksAndRejectsOnNo()
+        {
+            DataSet ds = new DataSet();
+            ds.Tables.Add(Darbinieki(2));
+            dgv.DataSource = ds;
+            dgv.DataMember = "darbinieki";
+            ToolStripButton accept = new ToolStripButton(), reject = new ToolStripButton();
+            DGV.AddStandartEvents(dgv, accept, reject);
+            ds.Tables[0].Rows[0]["vards"] = "Labots";
+
+            using (MessageBoxCloser closer = new MessageBoxCloser())
+            {
+                dgv.LeaveGrid();
+                Assert.Equal(new[] { "Datu apstiptināšana" }, closer.Texts);
+            }
+            Assert.Equal("Vārds 1", ds.Tables[0].Rows[0]["vards"]);
         }
 
         [Fact]
@@ -151,6 +191,10 @@ namespace Tests
         [Fact]
         public void WriteMsgAppendsToTheLogFile()
         {
+            MSG.WriteMsg("noklusētais žurnāls"); // blakus programmai, faila vārdā šodienas datums
+            Assert.True(File.Exists(MSG.LogFileName));
+            File.Delete(MSG.LogFileName);
+
             MSG.LogFileName = temp.File("AutoUpdate.log");
 
             MSG.WriteMsg("pirmā ziņa");

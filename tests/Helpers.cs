@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using jaltelio;
 using Xunit;
 
@@ -28,6 +30,33 @@ namespace Tests
         public void Dispose()
         {
             Directory.Delete(Path, true);
+        }
+    }
+
+    /// <summary>
+    /// Aizver modālos paziņojumu logus (MessageBox no MSG.ShowMsg, MSG.Dialog), kamēr tests gaida to beigas;
+    /// Texts - aizvērto logu virsraksti
+    /// </summary>
+    public class MessageBoxCloser : IDisposable
+    {
+        private readonly Timer timer = new Timer { Interval = 100 };
+        public readonly System.Collections.Generic.List<string> Texts = new System.Collections.Generic.List<string>();
+
+        public MessageBoxCloser()
+        {
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Modal);
+                if (box == null) return;
+                Texts.Add(box.Text);
+                box.Close();
+            };
+            timer.Start();
+        }
+
+        public void Dispose()
+        {
+            timer.Dispose();
         }
     }
 }

@@ -91,6 +91,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ExecNonQueryTellsWhetherTheCommandWasDone()
+        {
+            Assert.True(pg.ExecNonQuery("UPDATE testi_darbinieki SET vards = 'Anete' WHERE vards = 'Anna'"));
+            using (MessageBoxCloser closer = new MessageBoxCloser())
+            {
+                Assert.False(pg.ExecNonQuery("UPDATE testi_darbinieki SET nav_tadas = 1"));
+                Assert.Equal(new[] { "Info" }, closer.Texts);
+            }
+            Assert.Equal("Jānis:1980-05-01,Anete:1992-11-23,Zane:-", Names());
+        }
+
+        [Fact]
         public void PgConnConnectsWithTheConfiguredString()
         {
             PgConn conn = new PgConn();
