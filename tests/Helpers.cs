@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -40,7 +41,7 @@ namespace Tests
     public class MessageBoxCloser : IDisposable
     {
         private readonly Timer timer = new Timer { Interval = 100 };
-        public readonly System.Collections.Generic.List<string> Texts = new System.Collections.Generic.List<string>();
+        public readonly List<string> Texts = new List<string>();
 
         public MessageBoxCloser()
         {
