@@ -54,7 +54,7 @@ namespace AutoUpdateClient
                         FileSystemAccessRule rights = (FileSystemAccessRule)rule;
                         if (rights.AccessControlType == AccessControlType.Allow)
                         {
-                            if ((int)rights.FileSystemRights == ((int)rights.FileSystemRights | 197055))
+                            if ((int)rights.FileSystemRights == ((int)rights.FileSystemRights | (int)FileSystemRights.Modify))
                                 return true;
                         }
                     }
