@@ -152,11 +152,9 @@ namespace jaltelio
         /// <returns></returns>
         public int GetLastInsertID(string SequenceName)
         {
-            int ret = 0;
             _cmd = new NpgsqlCommand("SELECT currval(@seq)", getConnection());
             _cmd.Parameters.AddWithValue("seq", SequenceName);
-            ret = Convert.ToInt32(_cmd.ExecuteScalar().ToString());
-            return ret;
+            return Convert.ToInt32(_cmd.ExecuteScalar().ToString());
         }
 
         public Int64 GetLastInsertLongID(string SequenceName)

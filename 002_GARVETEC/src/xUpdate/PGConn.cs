@@ -76,8 +76,6 @@ namespace jaltelio
                         NpgsqlCommand Cmd = new NpgsqlCommand("SET NAMES 'UTF-8'", _pg_conn);// kodejums LATIN 7
                         Cmd.CommandType = CommandType.Text;
                         Cmd.ExecuteNonQuery();
-
-                        string cs = Cmd.Connection.ConnectionString;
                     }
                 }
 

@@ -300,7 +300,6 @@ namespace jaltelio
         {
             try
             {
-                string columnData = string.Empty;
                 int columnIdx = 0;
                 DataGridViewColumn toRmColumn = null;
                 for (int i = 0; i < dgv.Columns.Count; i++)
@@ -332,7 +331,6 @@ namespace jaltelio
         {
             try
             {
-                string columnData = string.Empty;
                 int columnIdx = 0;
                 DataGridViewColumn toRmColumn = null;
                 foreach (DataGridViewColumn dgvC in dgv.Columns)
