@@ -69,7 +69,7 @@ namespace DgnValidatorAgent
 
                 NpcCommunicationCodes response = SendArgumentsToFirstAppInstance();
                 
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     switch (response)
                     {
@@ -83,7 +83,7 @@ namespace DgnValidatorAgent
                             break;
                     }
                     Application.Current.Shutdown();
-                }));
+                });
                 return;
             }
             base.OnStartup(e);

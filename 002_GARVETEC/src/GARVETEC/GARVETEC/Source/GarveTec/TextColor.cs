@@ -27,7 +27,7 @@ namespace AutoUpdateClient
         }
         public int Length
         {
-            get { return Text.ToString().Length; }
+            get { return Text.Length; }
         }
     }
 }
