@@ -83,18 +83,18 @@ namespace jaltelio
         }
         private DataTable StrArr2DataTable(string[] table, string TableName)
         {
-            bool b = true;
+            bool FirstRow = true;
             DataTable dt = new DataTable(TableName);
             DataRow dr = dt.NewRow();
 
             foreach (string row in table) {
                 if (row.Length > 0) {
-                    if (!b) dr = dt.NewRow();
+                    if (!FirstRow) dr = dt.NewRow();
                     int c = 0;
                     if (row.Length > 2)
                     {
                         foreach (string col in row.Split('|')) {
-                            if (b) {
+                            if (FirstRow) {
                                 dt.Columns.Add(new DataColumn(col, typeof(string)));
                             }
                             else {
@@ -102,9 +102,9 @@ namespace jaltelio
                                 c++;
                             }
                         }
-                        if (!b) dt.Rows.Add(dr);
+                        if (!FirstRow) dt.Rows.Add(dr);
                     }
-                    b = false;
+                    FirstRow = false;
                 }
             }
             dt.AcceptChanges();
